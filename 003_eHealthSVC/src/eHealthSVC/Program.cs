@@ -103,7 +103,7 @@ namespace eHealthSVC
                 Properties.hProCardState = "Karta zdravotníckeho pracovníka.";
                 // The certificate is taken from the smart card store regardless of ReaderName;
                 // ReaderName is only recorded as the owning reader.
-                Properties.hProfCertificate = SCManager.GetHealthProfessionalCertificate(CertificatePurpose.Authentication, CertificateStoreType.Smartcard);
+                Properties.hProfCertificate = SCManager.GetHealthProfessionalCertificate(CertificatePurpose.Authentication, CertificateStoreType.SmartCard);
                 var zprCert = new ZprCertificate(Properties.hProfCertificate);
                 Properties.hProIdentifier = zprCert.Id;
                 Properties.hProReaderName = ReaderName;
