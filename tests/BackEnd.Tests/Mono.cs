@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -27,7 +28,7 @@ namespace BackEnd.Tests
 
         public static Process Start(string exe, IDictionary<string, string> environment, params string[] args)
         {
-            return Launch("mono", "\"" + exe + "\" " + string.Join(" ", args), environment);
+            return Launch("mono", "\"" + exe + "\"" + string.Concat(args.Select(arg => " \"" + arg + "\"")), environment);
         }
 
         public static Process Launch(string command, string arguments, IDictionary<string, string> environment)

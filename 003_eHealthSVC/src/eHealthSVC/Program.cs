@@ -520,6 +520,7 @@ namespace eHealthSVC
             // A second launch exits at once, before any tray icon or folder cleanup, so it cannot
             // delete the running instance's files.
             if (!IsSingleInstance()) return;
+            Presense.SetDefault();
             Console.Title = "eHealth Service";
             notifyIcon.DoubleClick += (s, e) =>
             {
