@@ -142,7 +142,7 @@ namespace NzisGateway
                 case "DajZaznamOVysetreni_v6":
                     return Extract(new[] { Find(Pacient().Examinations, Value("IdZaznamuVysetrenia")) });
                 case "DajZPr_v1":
-                    string idZPr = Regex.Replace(professional.Subject.Split(',')[0], "[^0-9]", "");
+                    string idZPr = new eHealthSVC.CertificateSubjectParser(professional.Subject).Id;
                     if (header.IdZPr != idZPr) throw new FaultException(String.Format("Zdravotnícky pracovník {0} nie je v registri.", header.IdZPr));
                     return new XElement(Jruz + "DajZPr_Response", new XElement(Jruz + "IdZPr", idZPr),
                         new XElement(Jruz + "Meno", professional.GetNameInfo(X509NameType.SimpleName, false)));

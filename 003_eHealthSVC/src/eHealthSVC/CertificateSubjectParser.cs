@@ -6,7 +6,7 @@ namespace eHealthSVC
     /// Reads the professional's identifier from a certificate subject by the rule of
     /// SCManager.GetHealthProfessionalId: the digits of the subject's first comma-separated part.
     /// </summary>
-    internal class CertificateSubjectParser
+    public class CertificateSubjectParser
     {
         public CertificateSubjectParser(string subject)
         {
