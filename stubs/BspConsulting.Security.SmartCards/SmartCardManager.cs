@@ -90,8 +90,7 @@ namespace BspConsulting.Security.SmartCards
 
         public bool CheckIfCardPresent(string reader)
         {
-            string folder = Path.Combine(ReadersFolder, reader);
-            return Directory.Exists(folder) && Directory.GetFiles(folder, "*.pfx").Length > 0;
+            return SmartCard.HoldsCard(Path.Combine(ReadersFolder, reader));
         }
 
         public SmartCard GetCard(string reader)
@@ -120,9 +119,14 @@ namespace BspConsulting.Security.SmartCards
             this.folder = folder;
         }
 
+        internal static bool HoldsCard(string folder)
+        {
+            return Directory.Exists(folder) && Directory.GetFiles(folder, "*.pfx").Length > 0;
+        }
+
         public bool IsIntroduced
         {
-            get { return Directory.Exists(folder) && Directory.GetFiles(folder, "*.pfx").Length > 0; }
+            get { return HoldsCard(folder); }
         }
 
         public X509Certificate2[] GetAvailableCertificates()
