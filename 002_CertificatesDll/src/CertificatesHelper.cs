@@ -36,9 +36,9 @@ namespace CertificatesDll
             if (certificatePurspose == CertificatePurpose.Authentication)
                 oid = "1.3.6.1.5.5.7.3.2";
             else if (certificatePurspose == CertificatePurpose.Encryption)
-                oid = "1.3.6.1.4.1.311.10.3.12";
-            else if (certificatePurspose == CertificatePurpose.Signing)
                 oid = "1.3.6.1.4.1.311.10.3.4";
+            else if (certificatePurspose == CertificatePurpose.Signing)
+                oid = "1.3.6.1.4.1.311.10.3.12";
 
             try
             {

@@ -12,7 +12,7 @@ namespace CertificatesDll
         /// quotes. The subject must then end with the professional OU, the organisation and country
         /// SK.
         /// </summary>
-        public const string CertificateSubjectPattern = @"^.*OU=[a-z,A-Z,0-9,-,_, ""]+,\sOU=Zdravotnicky\spracovnik,\sO=NCZI,\sC=SK$";
+        public const string CertificateSubjectPattern = @"^.*OU=[a-z,A-Z,0-9,\-,_, ""]+,\sOU=Zdravotnicky\spracovnik,\sO=NCZI,\sC=SK$";
 
         /// <summary>
         /// When nothing matches, the exception tells the caller what is missing: no reader, then a

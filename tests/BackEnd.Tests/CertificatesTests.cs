@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography.X509Certificates;
 using BspConsulting.Security.SmartCards;
 using CertificatesDll;
 using Xunit;
@@ -32,6 +33,9 @@ namespace BackEnd.Tests
             Assert.StartsWith("SERIALNUMBER=00020005732, CN=Jan Novak", certificate.Subject);
             Assert.True(certificate.HasPrivateKey);
             Assert.Equal("00020005732", SCManager.GetHealthProfessionalId());
+            // A department with a hyphen in its name.
+            Readers(new[] { "zpr-pomlcka.pfx" });
+            Assert.Equal("00020005733", SCManager.GetHealthProfessionalId());
         }
 
         [Fact]
@@ -62,10 +66,12 @@ namespace BackEnd.Tests
         [Fact]
         public void FindSuitableCertificate_MatchesPurposeByExtendedKeyUsage()
         {
-            Readers(new[] { "zpr.pfx", "nzis.pfx" });
+            Readers(new[] { "zpr.pfx", "zpr-podpis.pfx", "zpr-sifrovanie.pfx", "nzis.pfx" });
+            Func<CertificatePurpose, string> find = purpose => ((X509Certificate2)Assert.Single(CertificatesHelper.FindSuitableCertificate(SCManager.CertificateSubjectPattern, purpose, CertificateStoreType.SmartCard))).GetNameInfo(X509NameType.SimpleName, false);
 
-            Assert.Single(CertificatesHelper.FindSuitableCertificate(SCManager.CertificateSubjectPattern, CertificatePurpose.Authentication, CertificateStoreType.SmartCard));
-            Assert.Empty(CertificatesHelper.FindSuitableCertificate(SCManager.CertificateSubjectPattern, CertificatePurpose.Signing, CertificateStoreType.SmartCard));
+            Assert.Equal("Jan Novak", find(CertificatePurpose.Authentication));
+            Assert.Equal("Jan Novak podpis", find(CertificatePurpose.Signing));
+            Assert.Equal("Jan Novak sifrovanie", find(CertificatePurpose.Encryption));
             // The NZIS certificate has no extended key usage, so no purpose finds it.
             Assert.Empty(CertificatesHelper.FindSuitableCertificate("NZIS", CertificatePurpose.Encryption, CertificateStoreType.SmartCard));
         }
