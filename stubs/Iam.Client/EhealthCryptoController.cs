@@ -58,12 +58,13 @@ namespace Iam.Client
             return envelope.Encode();
         }
 
-        /// <summary>An ESID is the base64 of the patient identifier's UTF-8 text.</summary>
-        public void ExtractPatientIdentifierFromEsid(string esid, out string verificationCode, out CompositionHashCollection compositionHashes, out EsidSignatureStatus signatureStatus)
+        /// <summary>An ESID is the base64 of the patient identifier's UTF-8 text; it carries no verification code.</summary>
+        public string ExtractPatientIdentifierFromEsid(string esid, out string verificationCode, out CompositionHashCollection compositionHashes, out EsidSignatureStatus signatureStatus)
         {
-            verificationCode = Encoding.UTF8.GetString(Convert.FromBase64String(esid));
+            verificationCode = null;
             compositionHashes = new CompositionHashCollection();
             signatureStatus = default(EsidSignatureStatus);
+            return Encoding.UTF8.GetString(Convert.FromBase64String(esid));
         }
     }
 }

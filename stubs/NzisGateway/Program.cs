@@ -94,7 +94,7 @@ namespace NzisGateway
                     return new XElement(Jruz + "DajZP_PrZS_GW_v2_Response", PatientIds(Jruz));
                 case "ZapisSuhlasOsobyPrePZS":
                     Pacient();
-                    return new XElement(Consents + "IdSuhlasu", new XElement(Consents + "Id", Guid.NewGuid()));
+                    return new XElement(Consents + "IdSuhlasu", Guid.NewGuid());
                 case "PrevezmiVymennyListok_v6":
                     Pacient();
                     return new XElement(Allocation + "PrevezmiVymennyListok_Response", new XElement(Allocation + "VymennyListok",

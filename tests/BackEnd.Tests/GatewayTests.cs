@@ -83,6 +83,7 @@ namespace BackEnd.Tests
             XElement consent = Call("ZapisSuhlasOsoby", "P-SUHLAS", Body("suhlas.xml", "<ZapisSuhlasOsobyPrePZS xmlns=\"http://eHealth.gov.sk/SpravaSuhlasov/v1\" />"));
 
             Assert.True(Guid.TryParse(preliminary.Value, out _));
+            Assert.Equal("IdSuhlasu", preliminary.Name.LocalName);
             Assert.Equal("IdSuhlasu", consent.Name.LocalName);
             Assert.NotEqual(preliminary.Value, consent.Value);
         }

@@ -483,6 +483,7 @@ namespace eHealthSVC
                         eRecept Service_eRecept = new eRecept();
                         Service_eRecept.PodpisV5Zneplat();
                     }
+                    else throw new ArgumentException(String.Format("Neznáma služba {0}!", Sluzba));
                 }
                 catch (Exception ex)
                 {

@@ -71,12 +71,12 @@ namespace eHealthSVC.Service
                         eHealth.Security.Esid.CompositionHashCollection compositionHash = null;
                         eHealth.Security.Esid.EsidSignatureStatus esidSignatureStatus;
                         // The extension value is read as an ESID and decoded by the shared crypto
-                        // controller. Only the verification code is kept; the composition hash and
-                        // signature status are discarded.
-                        helper.GlobalCC.ExtractPatientIdentifierFromEsid((string)xel, out verificationCode, out compositionHash, out esidSignatureStatus);
+                        // controller. Only the patient identifier is kept; the verification code,
+                        // composition hash and signature status are discarded.
+                        string patientIdentifier = helper.GlobalCC.ExtractPatientIdentifierFromEsid((string)xel, out verificationCode, out compositionHash, out esidSignatureStatus);
                         // Later requests read this static value, so IdPrZS must run before any
                         // call that depends on it.
-                        eHealth.ServiceConnection.Presense.IdPrZS = verificationCode;
+                        eHealth.ServiceConnection.Presense.IdPrZS = patientIdentifier;
 
                         Console.WriteLine(Path.GetFileName(Program.Response));
                     }
@@ -129,7 +129,7 @@ namespace eHealthSVC.Service
         }
 
         /// <summary>
-        /// Records a preliminary consent with the embedded request and saves the content of
+        /// Records a preliminary consent with the embedded request and saves the element
         /// IdSuhlasu.
         /// </summary>
         public void DajPredbeznySuhlas()
@@ -151,13 +151,12 @@ namespace eHealthSVC.Service
                     XmlNamespaceManager xmlnsManager = new XmlNamespaceManager(doc.NameTable);
                     xmlnsManager.AddNamespace("bk", "http://eHealth.gov.sk/eHtalkMessage");
                     xmlnsManager.AddNamespace("bl", "http://eHealth.gov.sk/SpravaSuhlasov/v1");
-                    // The element is selected in the consent-management namespace. Its InnerXml,
-                    // not the element itself, is parsed below, so IdSuhlasu must wrap exactly one
-                    // child element. Plain text inside it fails to parse.
+                    // The element is selected in the consent-management namespace and saved whole,
+                    // so the consent id it holds as text is kept.
                     XmlNode node = doc.SelectSingleNode("/bk:eHtalkMessage/bk:Body/bk:Data/bl:IdSuhlasu", xmlnsManager);
                     if (node != null)
                     {
-                        XDocument data = XDocument.Parse(node.InnerXml);
+                        XDocument data = XDocument.Parse(node.OuterXml);
                         data.Save(Program.Response);
                         Console.WriteLine(Path.GetFileName(Program.Response));
                     }
