@@ -22,8 +22,9 @@ namespace AddEventLog
             if (Environment.Is64BitOperatingSystem)
             {
                 // GetValue returns null when the key or the value is absent, so null means "not
-                // set" whatever the stored number is.
-                var result = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Cryptography\Calais", "CardDisconnectPowerDownDelay", null);
+                // set" whatever the stored number is. The native path is read in the 64-bit view,
+                // which a 32-bit process would otherwise be redirected from.
+                var result = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).OpenSubKey(@"Software\Microsoft\Cryptography\Calais")?.GetValue("CardDisconnectPowerDownDelay");
                 // On 64-bit Windows, 32-bit processes read the Wow6432Node copy, so the fix counts
                 // as present only when both views hold the value. If either is missing, both are
                 // rewritten.
@@ -42,7 +43,7 @@ namespace AddEventLog
         {
             if (Environment.Is64BitOperatingSystem)
             {
-                Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Cryptography\Calais", "CardDisconnectPowerDownDelay", 28800, Microsoft.Win32.RegistryValueKind.DWord);
+                Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).CreateSubKey(@"Software\Microsoft\Cryptography\Calais").SetValue("CardDisconnectPowerDownDelay", 28800, Microsoft.Win32.RegistryValueKind.DWord);
                 Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\Microsoft\Cryptography\Calais", "CardDisconnectPowerDownDelay", 28800, Microsoft.Win32.RegistryValueKind.DWord);
             }
             Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Cryptography\Calais", "CardDisconnectPowerDownDelay", 28800, Microsoft.Win32.RegistryValueKind.DWord);

@@ -28,9 +28,10 @@ namespace PinFix
             // Verify that the key exists on 64 bit registries
             if (Environment.Is64BitOperatingSystem)
             {
-                // Registry.GetValue returns null when either the key or the value is missing, so
-                // absence in either view makes this false and both views get rewritten.
-                var result64 = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Cryptography\Calais", @"CardDisconnectPowerDownDelay", null);
+                // Each read returns null when either the key or the value is missing, so absence
+                // in either view makes this false and both views get rewritten. The native path is
+                // read in the 64-bit view, which a 32-bit process would otherwise be redirected from.
+                var result64 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(@"Software\Microsoft\Cryptography\Calais")?.GetValue(@"CardDisconnectPowerDownDelay");
                 var result32 = Registry.GetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\Microsoft\Cryptography\Calais", @"CardDisconnectPowerDownDelay", null);
 
                 // The key exists on both architectures, return true
@@ -47,7 +48,7 @@ namespace PinFix
             // Is a 64 bit operating system
             if (Environment.Is64BitOperatingSystem)
             {
-                Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Microsoft\Cryptography\Calais", @"CardDisconnectPowerDownDelay", 28800, RegistryValueKind.DWord);
+                RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).CreateSubKey(@"Software\Microsoft\Cryptography\Calais").SetValue(@"CardDisconnectPowerDownDelay", 28800, RegistryValueKind.DWord);
                 Registry.SetValue(@"HKEY_LOCAL_MACHINE\Software\Wow6432Node\Microsoft\Cryptography\Calais", @"CardDisconnectPowerDownDelay", 28800, RegistryValueKind.DWord);
             }
 
