@@ -58,9 +58,14 @@ namespace BackEnd.Tests
             var environment = Stores(out string registry, out _);
             environment["HOME"] = Path.GetTempPath();
 
-            string addEventLog = Mono.Run(Path.Combine(Mono.Output, "AddEventLog.exe"), environment, "65534");
+            // The user runs copies in the temporary folder, since the checkout's folders may be closed to him.
+            string programs = Mono.TempFolder();
+            foreach (string name in new[] { "AddEventLog.exe", "PinFix.exe" })
+                File.Copy(Path.Combine(Mono.Output, name), Path.Combine(programs, name));
+
+            string addEventLog = Mono.Run(Path.Combine(programs, "AddEventLog.exe"), environment, "65534");
             Assert.Contains("Prevedenie príslušnej operácie vyžaduje práva administrátora!", addEventLog);
-            string pinFix = Mono.Run(Path.Combine(Mono.Output, "PinFix.exe"), environment, "65534");
+            string pinFix = Mono.Run(Path.Combine(programs, "PinFix.exe"), environment, "65534");
             Assert.Contains("Úprava registra vyžaduje práva administrátora!", pinFix);
             Assert.False(Directory.Exists(Path.Combine(registry, "LocalMachine")));
         }
